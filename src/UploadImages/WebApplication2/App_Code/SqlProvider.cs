@@ -762,7 +762,7 @@ public class SqlProvider
     /// </summary>
     /// <param name="ipAddress"></param>
     /// <returns></returns>
-    public long IpToLong(IPAddress ipAddress)
+    public static long IpToLong(IPAddress ipAddress)
     {
         int power = 3;
         long ret = 0;

@@ -34,21 +34,21 @@ namespace HW_CPainting
                 {
                     if (Request.ServerVariables["HTTP_VIA"] != null)  // using proxy   
                     {
-                        ps = PublicMethod.IpToLong(System.Net.IPAddress.Parse(Request.ServerVariables["HTTP_X_FORWARDED_FOR"].ToString()));
+                        ps = SqlProvider.IpToLong(System.Net.IPAddress.Parse(Request.ServerVariables["HTTP_X_FORWARDED_FOR"].ToString()));
                         // Return real client IP.   
                     }
                     else// not using proxy or can't get the Client IP   
                     {
-                        ps = PublicMethod.IpToLong(System.Net.IPAddress.Parse(Request.ServerVariables["REMOTE_ADDR"].ToString()));
+                        ps = SqlProvider.IpToLong(System.Net.IPAddress.Parse(Request.ServerVariables["REMOTE_ADDR"].ToString()));
                         // While it can't get the Client IP, it will return proxy IP.   
                     }
                     if (ps == 4294967296)
                     {
-                        ps = PublicMethod.IpToLong(System.Net.IPAddress.Parse(Request.UserHostAddress));
+                        ps = SqlProvider.IpToLong(System.Net.IPAddress.Parse(Request.UserHostAddress));
                     }
                     if (Session["username"] == null && !new RestsClass().CheckIP(ps))
                     {
-                        Response.Redirect("/Login.aspx", true);
+                        Response.Redirect("/login/LoginSingle.aspx", true);
                         return;
                     }
                 }

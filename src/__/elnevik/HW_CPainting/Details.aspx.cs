@@ -48,7 +48,7 @@ namespace HW_CPainting
         {
             SqlProvider sqlCon = new SqlProvider();
             string safeId = (id ?? "").Replace("'", "''");
-            sqlCon.sqlString = "SELECT b.SakeyiID,c.CategoryLevelTwo,b.Title,b.Subject,a.Creator,a.CreatorInfo,b.Dynasty,b.Abstract,d.FilePath,d.FilePath_S,d.Direction FROM GH_ImgsBaseInfo b INNER JOIN GH_ImgsCategory c ON b.LevelTwoNum = c.LevelTwoNum INNER JOIN HW_AllCreatorInfo a ON a.CreatorInfoID = b.CreatorInfoID INNER JOIN GH_ImgsData d ON b.SakeyiID = d.BaseInfoID WHERE b.SakeyiID = '" + safeId + "'";
+            sqlCon.sqlString = "SELECT b.RenteriaID,c.CategoryLevelTwo,b.Title,b.Subject,a.Creator,a.CreatorInfo,b.Dynasty,b.Abstract,d.FilePath,d.FilePath_S,d.Direction FROM GH_ImgsBaseInfo b INNER JOIN GH_ImgsCategory c ON b.LevelTwoNum = c.LevelTwoNum INNER JOIN HW_AllCreatorInfo a ON a.CreatorInfoID = b.CreatorInfoID INNER JOIN GH_ImgsData d ON b.RenteriaID = d.BaseInfoID WHERE b.RenteriaID = '" + safeId + "'";
             System.Data.SqlClient.SqlDataReader sqlReader = sqlCon.ExecuteSimpleSql();
             while (sqlReader.Read())
             {
@@ -56,10 +56,10 @@ namespace HW_CPainting
                 lb_CategoryLevelTwo.Text = sqlReader["CategoryLevelTwo"].ToString();
                 lb_Creator.Text = sqlReader["Creator"].ToString();
                 lb_Dynasty.Text = sqlReader["Dynasty"].ToString();
-                string path = Server.MapPath("/cache/" + FormsAuthentication.HashPasswordForStoringInConfigFile(sqlReader["SakeyiID"].ToString() + sqlReader["Title"].ToString(), "MD5") + "B.jpg");
-                DEncrypt4ImageHelper.DecryptFile(Server.MapPath(sqlReader["FilePath"].ToString()), path, "IMAGE_KEY_PLACEHOLDER");
-                img_m.Src = "/cache/" + FormsAuthentication.HashPasswordForStoringInConfigFile(sqlReader["SakeyiID"].ToString() + sqlReader["Title"].ToString(), "MD5") + "B.jpg";
-                img_b.Src = "/cache/" + FormsAuthentication.HashPasswordForStoringInConfigFile(sqlReader["SakeyiID"].ToString() + sqlReader["Title"].ToString(), "MD5") + "B.jpg";
+                string path = Server.MapPath("/cache/" + FormsAuthentication.HashPasswordForStoringInConfigFile(sqlReader["RenteriaID"].ToString() + sqlReader["Title"].ToString(), "MD5") + "B.jpg");
+                DEncrypt4ImageHelper.DecryptFile(Server.MapPath(sqlReader["FilePath"].ToString()), path, "YOUR_IMAGE_KEY");
+                img_m.Src = "/cache/" + FormsAuthentication.HashPasswordForStoringInConfigFile(sqlReader["RenteriaID"].ToString() + sqlReader["Title"].ToString(), "MD5") + "B.jpg";
+                img_b.Src = "/cache/" + FormsAuthentication.HashPasswordForStoringInConfigFile(sqlReader["RenteriaID"].ToString() + sqlReader["Title"].ToString(), "MD5") + "B.jpg";
                 lb_CreatorTo.Text = sqlReader["Creator"].ToString();
                 lb_CreatorInfo.Text = sqlReader["CreatorInfo"].ToString();
                 lb_Abstract.Text = sqlReader["Abstract"].ToString();
@@ -73,7 +73,7 @@ namespace HW_CPainting
         {
             SqlProvider sqlCon = new SqlProvider();
             string safeId = (id ?? "").Replace("'", "''");
-            sqlCon.sqlString = "SELECT TOP 2 b.SakeyiID,b.Title,b.Abstract,d.FilePath_S,d.FilePath FROM GH_ImgsBaseInfo b INNER JOIN GH_ImgsData d ON b.SakeyiID = d.BaseInfoID WHERE b.CreatorInfoID = (SELECT CreatorInfoID FROM GH_ImgsBaseInfo WHERE SakeyiID = '" + safeId + "') AND b.SakeyiID <> '" + safeId + "'";
+            sqlCon.sqlString = "SELECT TOP 2 b.RenteriaID,b.Title,b.Abstract,d.FilePath_S,d.FilePath FROM GH_ImgsBaseInfo b INNER JOIN GH_ImgsData d ON b.RenteriaID = d.BaseInfoID WHERE b.CreatorInfoID = (SELECT CreatorInfoID FROM GH_ImgsBaseInfo WHERE RenteriaID = '" + safeId + "') AND b.RenteriaID <> '" + safeId + "'";
             System.Data.SqlClient.SqlDataReader sqlReader = sqlCon.ExecuteSimpleSql();
             string s_title = "";
             while (sqlReader.Read())
@@ -81,9 +81,9 @@ namespace HW_CPainting
                 correlation_builder.Append("<li>");
                 correlation_builder.Append("<div class='g-imgb'>");
                 correlation_builder.Append("<div class='g-img'>");
-                string path = Server.MapPath("/cache/" + FormsAuthentication.HashPasswordForStoringInConfigFile(sqlReader["SakeyiID"].ToString() + sqlReader["Title"].ToString(), "MD5") + "S.jpg");
-                DEncrypt4ImageHelper.DecryptFile(Server.MapPath(sqlReader["FilePath_S"].ToString()), path, "IMAGE_KEY_PLACEHOLDER");
-                correlation_builder.Append("<img src='/cache/" + FormsAuthentication.HashPasswordForStoringInConfigFile(sqlReader["SakeyiID"].ToString() + sqlReader["Title"].ToString(), "MD5") + "S.jpg'/></div>");
+                string path = Server.MapPath("/cache/" + FormsAuthentication.HashPasswordForStoringInConfigFile(sqlReader["RenteriaID"].ToString() + sqlReader["Title"].ToString(), "MD5") + "S.jpg");
+                DEncrypt4ImageHelper.DecryptFile(Server.MapPath(sqlReader["FilePath_S"].ToString()), path, "YOUR_IMAGE_KEY");
+                correlation_builder.Append("<img src='/cache/" + FormsAuthentication.HashPasswordForStoringInConfigFile(sqlReader["RenteriaID"].ToString() + sqlReader["Title"].ToString(), "MD5") + "S.jpg'/></div>");
                 correlation_builder.Append("</div>");
                 correlation_builder.Append("<div class='g-txt'>");
                 if (sqlReader["Title"].ToString().Length > 13)
@@ -96,7 +96,7 @@ namespace HW_CPainting
                 }
                 correlation_builder.Append("<h6 title='" + sqlReader["Title"] + "'>" + s_title + "</h6>");
                 correlation_builder.Append("<div class='g-c'>" + sqlReader["Abstract"] + "</div>");
-                correlation_builder.Append("<a href='/Details.aspx?id=" + sqlReader["SakeyiID"] + "' class='g-more'>【查看详情】</a>");
+                correlation_builder.Append("<a href='/Details.aspx?id=" + sqlReader["RenteriaID"] + "' class='g-more'>【查看详情】</a>");
                 correlation_builder.Append("</div>");
                 correlation_builder.Append("</li>");
             }

@@ -51,7 +51,7 @@ namespace HW_CPainting
                 DateTime dt;
                 bool dtTrue = DateTime.TryParse(sqlReader["CreateDate"].ToString(), out dt);
                 s_builder.Append("<li>");
-                s_builder.Append("<a href='/PageList.aspx?cid=" + sqlReader["SakeyiID"] + "'>");
+                s_builder.Append("<a href='/PageList.aspx?cid=" + sqlReader["LevelTwoNum"] + "'>");
                 s_builder.Append("<div class='g-imgb'>");
                 s_builder.Append("<div class='g-img'><img src='img/img5-1.png'/></div>");
                 s_builder.Append("</div>");
