@@ -44,6 +44,8 @@ def translate(sql):
                 out.append(t)
                 i = rest[1] + 1
                 continue
+        elif t.upper() == 'RIGHT' and nonspace(toks[i + 1:]) == '(':
+            t = 'tsql_right'  # RIGHT is a keyword of SQLite's joins
         elif t == '+' and "'" in (nonspace(reversed(out))[:1], nonspace(toks[i + 1:])[:1]):
             t = '||'
         out.append(t)
@@ -212,7 +214,7 @@ class Server(socketserver.ThreadingTCPServer):
 
 if __name__ == '__main__':
     db = sqlite3.connect(':memory:', check_same_thread=False, isolation_level=None)
-    db.create_function('RIGHT', 2, right)
+    db.create_function('tsql_right', 2, right)
     with open(sys.argv[2], encoding='utf-8') as f:
         db.executescript(translate(f.read()))
     Server(('127.0.0.1', int(sys.argv[1])), Handler).serve_forever()

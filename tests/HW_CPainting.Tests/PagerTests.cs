@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
 using HW_CPainting;
 using Xunit;
@@ -25,7 +26,8 @@ public class PagerTests
     [InlineData(10, 10, "<9 1 … 7 8 9 [10] 10>")]
     public void PageTemplate_ShowsPagesAroundTheCurrentOne(int num, int page, string expected)
     {
-        Assert.Equal(expected, Pages(new PageList().page_Template(num, page)));
-        Assert.Equal(expected, Pages(new Special().page_Template(num, page)));
+        // not constructed: under Mono a Page built outside a request turns the process's configuration into the web's
+        Assert.Equal(expected, Pages(((PageList)FormatterServices.GetUninitializedObject(typeof(PageList))).page_Template(num, page)));
+        Assert.Equal(expected, Pages(((Special)FormatterServices.GetUninitializedObject(typeof(Special))).page_Template(num, page)));
     }
 }

@@ -111,7 +111,7 @@ public class SqlProvider
             str1 = strSqls[0].ToString();
             str2 = "";
         }
-        int iStart = (iPage - 1) * iPageRows+1;
+        int iStart = (iPage - 1) * iPageRows;
         int iEnd = iPage * iPageRows;
         strOra = "select a.* from (select top  " + iEnd.ToString() + "  * from (" + str1 + " ) a  " + str2 + ") a where not exists(select id from (select top " + iStart.ToString() + " id from (" + str1 + "  ) b " + str2 + ") b where a.id=b.id)  " + str2;
     }
