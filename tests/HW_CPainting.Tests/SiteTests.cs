@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -128,9 +129,7 @@ public class SiteTests
         Assert.Equal("/login/LoginSingle.aspx", response.Headers.Location.OriginalString);
 
         Assert.Contains("<form", client.GetStringAsync("/login/LoginSingle.aspx").Result);
-        response = client.PostAsync("/login/LoginSingle.aspx", new FormUrlEncodedContent(new[] {
-            new System.Collections.Generic.KeyValuePair<string, string>("usercode", "u1"),
-            new System.Collections.Generic.KeyValuePair<string, string>("password", "pw1") })).Result;
+        response = client.PostAsync("/login/LoginSingle.aspx", new FormUrlEncodedContent(new Dictionary<string, string> { { "usercode", "u1" }, { "password", "pw1" } })).Result;
         Assert.Equal("/Index.aspx", response.Headers.Location.OriginalString);
         Assert.Equal(HttpStatusCode.OK, client.SendAsync(FromOutside("/Index.aspx")).Result.StatusCode);
     }
