@@ -1,6 +1,5 @@
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using HW_CPainting.login;
@@ -11,10 +10,7 @@ public class LoginSingleGetTests
     [Fact]
     public void Get_SendsTheSsoHeadersAndReturnsTheBody()
     {
-        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/user/";
-        free.Stop();
+        string url = "http://127.0.0.1:" + SiteFixture.FreePort() + "/user/";
         HttpListener listener = new HttpListener();
         listener.Prefixes.Add(url);
         listener.Start();

@@ -95,7 +95,7 @@ public class SiteFixture : IDisposable
         return new DESCryptoServiceProvider().CreateEncryptor(key, key).TransformFinalBlock(plain, 0, plain.Length);
     }
 
-    static int FreePort()
+    public static int FreePort()
     {
         TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
