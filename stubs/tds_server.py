@@ -4,7 +4,7 @@
 A small TDS server (the wire protocol of System.Data.SqlClient) on a loopback port.
 It hands each statement on to SQLite (Python's sqlite3) and sends back what SQLite
 computed. Of T-SQL it turns into SQLite only what the site sends: TOP n, INSERT
-without INTO, + between strings, RIGHT() and IDENTITY columns.
+without INTO, + between strings, RIGHT(), IDENTITY columns and @@IDENTITY (per connection).
 
 usage: python3 tds_server.py PORT SCHEMA.sql   (a new in-memory database each start)
 """
@@ -104,10 +104,12 @@ def value(kind, v):
     return struct.pack('<Q', len(data)) + (struct.pack('<I', len(data)) + data if data else b'') + b'\x00' * 4
 
 
-def run(sql, params):
+def run(sql, params, session):
+    sql = re.sub(r'@@IDENTITY', str(session.identity), sql, flags=re.I)
     try:
         with lock:
             cur = db.execute(translate(sql), params)
+            session.identity = cur.lastrowid or session.identity
             rows, desc, count = cur.fetchall(), cur.description, cur.rowcount
     except (sqlite3.Error, sqlite3.Warning) as e:
         return error(str(e))
@@ -169,6 +171,8 @@ def login():
 
 
 class Handler(socketserver.BaseRequestHandler):
+    identity = 'NULL'  # @@IDENTITY: the last id that this connection inserted
+
     def recv(self, n):
         buf = b''
         while len(buf) < n:
@@ -198,9 +202,9 @@ class Handler(socketserver.BaseRequestHandler):
                 elif kind == 0x10:
                     self.send(login())
                 elif kind == 0x01:
-                    self.send(run(data[struct.unpack_from('<I', data)[0]:].decode('utf-16le'), {}))
+                    self.send(run(data[struct.unpack_from('<I', data)[0]:].decode('utf-16le'), {}, self))
                 elif kind == 0x03:
-                    self.send(run(*rpc(data)))
+                    self.send(run(*rpc(data), self))
                 elif kind == 0x06:
                     self.send(done(0x20, 0))
         except EOFError:

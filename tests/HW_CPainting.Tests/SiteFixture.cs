@@ -66,7 +66,7 @@ public class SiteFixture : IDisposable
         {
             string id = "P" + i.ToString("00");
             Exec("INSERT INTO GH_ImgsBaseInfo(RenteriaID,Title,Subject,Abstract,Dynasty,CreatorInfoID,LevelOneNum,LevelTwoNum,OrderNum,CreateDate) VALUES('" + id + "','"
-                + (i < 12 ? "千里江山图" + i : "鹊华秋色图") + "','山水','摘要" + id + "','" + (i < 11 ? "宋','A1','1','11'," : i < 12 ? "宋','A2','1','11'," : "元','A3','1','12',")
+                + (i < 12 ? "千里江山图" + i : "鹊华秋色<图>") + "','山水','<b>摘要" + id + "</b>','" + (i < 11 ? "宋','A1','1','11'," : i < 12 ? "宋','A2','1','11'," : "元','A3','1','12',")
                 + (i % 12) + ",'2024-" + (i < 12 ? "01-" + i.ToString("00") : "02-01") + " 10:00:00')");
             Exec("INSERT INTO GH_ImgsData(BaseInfoID,FilePath,FilePath_S,Direction) VALUES('" + id + "','/upload/b.jpg','/upload/s.jpg','H')");
         }
@@ -84,7 +84,7 @@ public class SiteFixture : IDisposable
     }
 
     // an IP range bound as GH_IPRange stores it: the number's digits, each 14 below its character
-    static string EncodeIP(string ip)
+    public static string EncodeIP(string ip)
     {
         return new string(SqlProvider.IpToLong(IPAddress.Parse(ip)).ToString().Select(c => (char)(c - 14)).ToArray());
     }

@@ -59,6 +59,8 @@ public class SiteTests
         Assert.Contains("did=元", html);
         Assert.Equal("P11 P10 P09 P08", Ids(Between(html, "g-recommend", "g-latest")));
         Assert.Equal("P12 P11 P10 P09", Ids(Between(html, "g-latest", "</body>")));
+        Assert.Contains("<div class='g-c'>&lt;b&gt;摘要P11&lt;/b&gt;</div>", Between(html, "g-recommend", "g-latest"));
+        Assert.Contains("<h6 title='鹊华秋色&lt;图&gt;'>鹊华秋色&lt;图&gt;</h6>", Between(html, "g-latest", "</body>"));
         AssertImages(html, "S", SiteFixture.Small);
     }
 
@@ -67,6 +69,7 @@ public class SiteTests
     {
         string html = Page("/PageList.aspx?cid=12");
         Assert.Equal("P12", Ids(Between(html, "g-list", "g-page")));
+        Assert.Contains("<h6 title='鹊华秋色&lt;图&gt;'>鹊华秋色&lt;图&gt;</h6></a><div class='g-c'>&lt;b&gt;摘要P12&lt;/b&gt;</div>", html);
         Assert.Contains("<li id=\"li_c\" class=\"active\">", html);
         AssertImages(html, "S", SiteFixture.Small);
         Assert.Equal("P11", Ids(Between(Page("/PageList.aspx?aid=A2"), "g-list", "g-page")));
@@ -93,7 +96,7 @@ public class SiteTests
         Assert.Contains("<span id=\"lb_CategoryLevelTwo\">青绿山水</span>", html);
         Assert.Contains("<span id=\"lb_Creator\">王希孟</span>", html);
         Assert.Contains("<span id=\"lb_Dynasty\">宋</span>", html);
-        Assert.Contains("<span id=\"lb_Abstract\">摘要P01</span>", html);
+        Assert.Contains("<span id=\"lb_Abstract\">&lt;b&gt;摘要P01&lt;/b&gt;</span>", html);
         Assert.Contains("<span id=\"lb_CreatorInfo\">北宋画家</span>", html);
         Match image = Regex.Match(html, "<img src=\"/cache/(\\w+B\\.jpg)\" id=\"img_m\"");
         Assert.Equal(SiteFixture.Big, File.ReadAllBytes(Path.Combine(site.Site, "cache", image.Groups[1].Value)));
@@ -101,6 +104,7 @@ public class SiteTests
         Assert.Equal(2, others.Split(' ').Length);
         Assert.DoesNotContain("P01", others);
         Assert.DoesNotContain("P11", others);
+        Assert.Matches("<div class='g-c'>&lt;b&gt;摘要P\\d+&lt;/b&gt;</div>", Between(html, "g-correlation", "</body>"));
         AssertImages(html, "S", SiteFixture.Small);
     }
 
@@ -113,40 +117,82 @@ public class SiteTests
         Assert.Contains("<li><a class='pageon' href='#' onclick='changeURLArg(1)'>1</a></li>", html);
     }
 
-    static HttpRequestMessage FromOutside(string path)
+    // while a test runs, the allowed range begins just past 127.0.0.1, the address its visitors come from
+    static void FromOutside(Action test)
     {
-        HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, path);
-        request.Headers.Add("Via", "1.1 proxy");
-        request.Headers.Add("X-Forwarded-For", "10.1.1.1");
-        return request;
+        SiteFixture.Exec("UPDATE GH_IPRange SET StartIP = '" + SiteFixture.EncodeIP("127.0.0.2") + "'");
+        try
+        {
+            test();
+        }
+        finally
+        {
+            SiteFixture.Exec("UPDATE GH_IPRange SET StartIP = '" + SiteFixture.EncodeIP("127.0.0.0") + "'");
+        }
+    }
+
+    static string Location(HttpResponseMessage response)
+    {
+        return (int)response.StatusCode + " " + response.Headers.Location;
+    }
+
+    static HttpResponseMessage Login(HttpClient client, string usercode, string password)
+    {
+        return client.PostAsync("/login/LoginSingle.aspx", new FormUrlEncodedContent(new Dictionary<string, string> { { "usercode", usercode }, { "password", password } })).Result;
     }
 
     [Fact]
     public void Login_LetsAVisitorFromOutsideTheAllowedRangesIn()
     {
-        HttpClient client = site.Client();
-        HttpResponseMessage response = client.SendAsync(FromOutside("/Index.aspx")).Result;
-        Assert.Equal("/login/LoginSingle.aspx", response.Headers.Location.OriginalString);
+        FromOutside(() =>
+        {
+            HttpClient client = site.Client();
+            Assert.Equal("302 /login/LoginSingle.aspx", Location(client.GetAsync("/Index.aspx").Result));
+            Assert.Contains("<form", client.GetStringAsync("/login/LoginSingle.aspx").Result);
+            Assert.Equal("200 ", Location(Login(client, "u1", "pw2")));
+            Assert.Equal("200 ", Location(Login(client, "nobody", "")));
+            Assert.Equal("302 /login/LoginSingle.aspx", Location(client.GetAsync("/Index.aspx").Result));
+            Assert.Equal("302 /Index.aspx", Location(Login(client, "u1", "pw1")));
+            Assert.Equal(HttpStatusCode.OK, client.GetAsync("/Index.aspx").Result.StatusCode);
+        });
+    }
 
-        Assert.Contains("<form", client.GetStringAsync("/login/LoginSingle.aspx").Result);
-        response = client.PostAsync("/login/LoginSingle.aspx", new FormUrlEncodedContent(new Dictionary<string, string> { { "usercode", "u1" }, { "password", "pw1" } })).Result;
-        Assert.Equal("/Index.aspx", response.Headers.Location.OriginalString);
-        Assert.Equal(HttpStatusCode.OK, client.SendAsync(FromOutside("/Index.aspx")).Result.StatusCode);
+    [Fact]
+    public void Home_TakesTheAddressThatReachedItForTheAllowedRanges()
+    {
+        FromOutside(() =>
+        {
+            foreach (string forwarded in new[] { "127.0.0.9", null })
+            {
+                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, "/Index.aspx");
+                request.Headers.Add("Via", "1.1 proxy");
+                if (forwarded != null)
+                {
+                    request.Headers.Add("X-Forwarded-For", forwarded);
+                }
+                Assert.Equal("302 /login/LoginSingle.aspx", Location(site.Client().SendAsync(request).Result));
+            }
+            HttpResponseMessage postback = site.Client().PostAsync("/Index.aspx", new FormUrlEncodedContent(new Dictionary<string, string> { { "__VIEWSTATE", "" } })).Result;
+            Assert.Equal("302 /login/LoginSingle.aspx", Location(postback));
+        });
     }
 
     [Fact]
     public void LoginSingleLogin_AddsTheUserOnceAndSetsTheSession()
     {
-        HttpClient client = site.Client();
-        for (int i = 0; i < 2; i++)
+        FromOutside(() =>
         {
-            Assert.Equal("/Index.aspx", client.GetAsync("/SsoLogin.aspx?userid=sso1&username=张三").Result.Headers.Location.OriginalString);
-        }
-        SqlProvider sp = new SqlProvider();
-        Assert.Equal("1", sp.GetValueCount("UserName", "Web_User", "PTitles", "sso1"));
-        Assert.Equal("张三", sp.GetFieldValueByField("UserName", "Web_User", "usercode", "sso1"));
-        sp.Close();
-        Assert.Equal(HttpStatusCode.OK, client.SendAsync(FromOutside("/Index.aspx")).Result.StatusCode);
+            HttpClient client = site.Client();
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.Equal("/Index.aspx", client.GetAsync("/SsoLogin.aspx?userid=sso1&username=张三").Result.Headers.Location.OriginalString);
+            }
+            SqlProvider sp = new SqlProvider();
+            Assert.Equal("1", sp.GetValueCount("UserName", "Web_User", "PTitles", "sso1"));
+            Assert.Equal("张三", sp.GetFieldValueByField("UserName", "Web_User", "usercode", "sso1"));
+            sp.Close();
+            Assert.Equal(HttpStatusCode.OK, client.GetAsync("/Index.aspx").Result.StatusCode);
+        });
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using Xunit;
@@ -26,7 +27,7 @@ public class SqlProviderTests
     {
         SqlProvider sp = new SqlProvider();
         sp.sqlString = "SELECT Title FROM GH_ImgsBaseInfo WHERE CreatorInfoID = 'A3'";
-        Assert.Equal("鹊华秋色图", Read(sp.ExecuteSimpleSql(), "Title"));
+        Assert.Equal("鹊华秋色<图>", Read(sp.ExecuteSimpleSql(), "Title"));
         sp.Close();
     }
 
@@ -60,6 +61,9 @@ public class SqlProviderTests
     public void ExecuteCommand_WritesRows()
     {
         SqlProvider sp = new SqlProvider();
+        sp.sqlString = "DELETE FROM cm_sn";
+        sp.ExecuteCommand();
+        Assert.Equal("", sp.GetNetGateCompany());
         sp.sqlString = "INSERT INTO cm_sn(id,sn,sq,qymc) VALUES('1','SN-001',NULL,'画院')";
         sp.ExecuteCommand();
         Assert.Equal("SN-001", sp.GetNetGateSN());
@@ -76,6 +80,18 @@ public class SqlProviderTests
         string second = sp.getID;
         Assert.Matches("^BUSI[0-9]{20}$", first);
         Assert.NotEqual(first, second);
+        // another caller's row, inserted and not yet read, stays
+        SiteFixture.Exec("INSERT INTO dual (sID) VALUES ('B')");
+        Assert.Matches("^BUSI[0-9]{20}$", sp.getID);
+        Assert.Equal(1, sp.GetCount("SELECT COUNT(*) FROM dual"));
+        sp.Close();
+    }
+
+    [Fact]
+    public void DateDiff_CountsWholeDaysInHours()
+    {
+        SqlProvider sp = new SqlProvider();
+        Assert.Equal("51.5", sp.DateDiff(new DateTime(2024, 1, 1, 8, 0, 0), new DateTime(2024, 1, 3, 11, 30, 0)));
         sp.Close();
     }
 

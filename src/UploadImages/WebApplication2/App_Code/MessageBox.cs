@@ -16,7 +16,7 @@ namespace JALLATIX.App_Code
         /// <param name="StringMessage">提示信息</param>
         public static void Show(Page ClientPage, string StringMessage)
         {
-            ClientPage.ClientScript.RegisterStartupScript(ClientPage.GetType(), "message", "<script type='text/javascript'>window.alert('" + StringMessage + "');</script>");
+            ClientPage.ClientScript.RegisterStartupScript(ClientPage.GetType(), "message", "<script type='text/javascript'>window.alert('" + HttpUtility.JavaScriptStringEncode(StringMessage) + "');</script>");
         }
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace JALLATIX.App_Code
         {
             StringBuilder Builder = new StringBuilder();
             Builder.Append("<script type='text/javascript'>");
-            Builder.AppendFormat("window.alert('{0}');", StringMessage);
+            Builder.AppendFormat("window.alert('{0}');", HttpUtility.JavaScriptStringEncode(StringMessage));
             Builder.AppendFormat("location.href='{0}';", RedirectUrl);
             Builder.Append("</script>");
             ClientPage.ClientScript.RegisterStartupScript(ClientPage.GetType(), "message", Builder.ToString());
@@ -44,7 +44,7 @@ namespace JALLATIX.App_Code
         /// <returns></returns>
         public static string Alert(string stringMessage)
         {
-            return "<script type='text/javascript'>window.alert(\"" + stringMessage + "\");</script>";
+            return "<script type='text/javascript'>window.alert(\"" + HttpUtility.JavaScriptStringEncode(stringMessage) + "\");</script>";
         }
         /// <summary>
         /// 警告对话框后跳到指定页面的脚本
@@ -54,7 +54,7 @@ namespace JALLATIX.App_Code
         /// <returns></returns>
         public static string AlertAndRedirect(string StringMessage, string RedirectUrl)
         {
-            return "<script type='text/javascript'>window.alert(\"" + StringMessage + "\");location.href='" + RedirectUrl + "';</script>";
+            return "<script type='text/javascript'>window.alert(\"" + HttpUtility.JavaScriptStringEncode(StringMessage) + "\");location.href='" + RedirectUrl + "';</script>";
         }
         /// <summary>
         /// 警告对话框后返回上一页面的脚本
@@ -63,7 +63,7 @@ namespace JALLATIX.App_Code
         /// <returns></returns>
         public static string AlertAndBack(string StringMessage)
         {
-            return "<script type='text/javascript'>window.alert(\"" + StringMessage + "\");history.back();</script>";
+            return "<script type='text/javascript'>window.alert(\"" + HttpUtility.JavaScriptStringEncode(StringMessage) + "\");history.back();</script>";
         }
         /// <summary>
         /// 返回询问对话框脚本[用法：ShowConfirm(this.btOK,"该对象后已经被使用，您确定要将它禁用吗！")]
@@ -72,7 +72,7 @@ namespace JALLATIX.App_Code
         /// <param name="StringMessage">提示信息</param>
         public static void ShowConfirm(System.Web.UI.WebControls.WebControl Control, string StringMessage)
         {
-            Control.Attributes.Add("onclick", "javascript:return confirm('" + StringMessage + "');");
+            Control.Attributes.Add("onclick", "javascript:return confirm('" + HttpUtility.JavaScriptStringEncode(StringMessage) + "');");
         }
         /// <summary>
         /// 返回询问对话框脚本
@@ -83,7 +83,7 @@ namespace JALLATIX.App_Code
         /// <returns></returns>
         public static string AlertConfirmAndRedirect(string StringMessage, string RightToRedirectUrl, string WrongToRedirectUrl)
         {
-            return "<script type='text/javascript'>window.confirm(\"" + StringMessage + "\")?location.href='" + RightToRedirectUrl + "':location.href='" + WrongToRedirectUrl + "';</script>";
+            return "<script type='text/javascript'>window.confirm(\"" + HttpUtility.JavaScriptStringEncode(StringMessage) + "\")?location.href='" + RightToRedirectUrl + "':location.href='" + WrongToRedirectUrl + "';</script>";
         }
         #endregion
     }

@@ -204,7 +204,7 @@ public class SqlProvider
             com1.ExecuteNonQuery();
             com1.Dispose();
 
-            System.Data.SqlClient.SqlCommand com = new System.Data.SqlClient.SqlCommand("SELECT 'BUSI'+RIGHT('00000000000000000000' + CAST(max(id) AS varchar(20)), 20) AS id FROM dual", conn);
+            System.Data.SqlClient.SqlCommand com = new System.Data.SqlClient.SqlCommand("SELECT 'BUSI'+RIGHT('00000000000000000000' + CAST(@@IDENTITY AS varchar(20)), 20) AS id", conn);
             System.Data.SqlClient.SqlDataReader dtr = com.ExecuteReader();
             if (dtr.Read())
             {
@@ -214,7 +214,7 @@ public class SqlProvider
             dtr.Dispose();
             com.Dispose();
 
-            System.Data.SqlClient.SqlCommand com2 = new System.Data.SqlClient.SqlCommand("delete from dual", conn);
+            System.Data.SqlClient.SqlCommand com2 = new System.Data.SqlClient.SqlCommand("delete from dual where id = @@IDENTITY", conn);
             com2.ExecuteNonQuery();
             com2.Dispose();
 
@@ -319,7 +319,7 @@ public class SqlProvider
         string iProcCount = "";
         System.Data.SqlClient.SqlCommand com = new System.Data.SqlClient.SqlCommand(strProcCount, conn);
         System.Data.SqlClient.SqlDataReader dtr = com.ExecuteReader();
-        if (dtr.Read())
+        if (dtr.Read() && !dtr.IsDBNull(0))
         {
             iProcCount = dtr.GetString(0);
         }
@@ -689,7 +689,7 @@ public class SqlProvider
         TimeSpan TS2 = new TimeSpan(DateTime2.Ticks);
         TimeSpan TS3 = TS1.Subtract(TS2).Duration();
 
-        return Convert.ToString(TS3.Hours + Math.Round((TS3.Minutes/60.0),2));
+        return Convert.ToString((int)TS3.TotalHours + Math.Round((TS3.Minutes/60.0),2));
     }
 
     public string GetFieldBuyValue(string strField, string strTable, string strID)

@@ -52,7 +52,7 @@ namespace HW_CPainting
             System.Data.SqlClient.SqlDataReader sqlReader = sqlCon.ExecuteSimpleSql();
             while (sqlReader.Read())
             {
-                lb_title.Text = sqlReader["Title"].ToString();
+                lb_title.Text = Server.HtmlEncode(sqlReader["Title"].ToString());
                 lb_CategoryLevelTwo.Text = sqlReader["CategoryLevelTwo"].ToString();
                 lb_Creator.Text = sqlReader["Creator"].ToString();
                 lb_Dynasty.Text = sqlReader["Dynasty"].ToString();
@@ -62,7 +62,7 @@ namespace HW_CPainting
                 img_b.Src = "/cache/" + FormsAuthentication.HashPasswordForStoringInConfigFile(sqlReader["RenteriaID"].ToString() + sqlReader["Title"].ToString(), "MD5") + "B.jpg";
                 lb_CreatorTo.Text = sqlReader["Creator"].ToString();
                 lb_CreatorInfo.Text = sqlReader["CreatorInfo"].ToString();
-                lb_Abstract.Text = sqlReader["Abstract"].ToString();
+                lb_Abstract.Text = Server.HtmlEncode(sqlReader["Abstract"].ToString());
             }
             sqlCon.Close();
             sqlReader.Dispose();
@@ -94,8 +94,8 @@ namespace HW_CPainting
                 {
                     s_title = sqlReader["Title"].ToString();
                 }
-                correlation_builder.Append("<h6 title='" + sqlReader["Title"] + "'>" + s_title + "</h6>");
-                correlation_builder.Append("<div class='g-c'>" + sqlReader["Abstract"] + "</div>");
+                correlation_builder.Append("<h6 title='" + Server.HtmlEncode(sqlReader["Title"].ToString()) + "'>" + Server.HtmlEncode(s_title) + "</h6>");
+                correlation_builder.Append("<div class='g-c'>" + Server.HtmlEncode(sqlReader["Abstract"].ToString()) + "</div>");
                 correlation_builder.Append("<a href='/Details.aspx?id=" + sqlReader["RenteriaID"] + "' class='g-more'>【查看详情】</a>");
                 correlation_builder.Append("</div>");
                 correlation_builder.Append("</li>");

@@ -25,32 +25,32 @@ namespace HW_CPainting
                     Response.Redirect("/RegSoft.aspx", true);
                     return;
                 }
-                long ps = 0;
-                if (Session["ip"] != null)
+            }
+            long ps = 0;
+            if (Session["ip"] != null)
+            {
+                ps = Convert.ToInt64(Session["ip"]);
+            }
+            else
+            {
+                if (Request.ServerVariables["HTTP_VIA"] != null)  // using proxy   
                 {
-                    ps = Convert.ToInt64(Session["ip"]);
+                    ps = SqlProvider.IpToLong(System.Net.IPAddress.Parse(Request.ServerVariables["REMOTE_ADDR"].ToString()));
+                    // X-Forwarded-For is the client's own to write: the address that reached the site decides.   
                 }
-                else
+                else// not using proxy or can't get the Client IP   
                 {
-                    if (Request.ServerVariables["HTTP_VIA"] != null)  // using proxy   
-                    {
-                        ps = SqlProvider.IpToLong(System.Net.IPAddress.Parse(Request.ServerVariables["HTTP_X_FORWARDED_FOR"].ToString()));
-                        // Return real client IP.   
-                    }
-                    else// not using proxy or can't get the Client IP   
-                    {
-                        ps = SqlProvider.IpToLong(System.Net.IPAddress.Parse(Request.ServerVariables["REMOTE_ADDR"].ToString()));
-                        // While it can't get the Client IP, it will return proxy IP.   
-                    }
-                    if (ps == 4294967296)
-                    {
-                        ps = SqlProvider.IpToLong(System.Net.IPAddress.Parse(Request.UserHostAddress));
-                    }
-                    if (Session["username"] == null && !new RestsClass().CheckIP(ps))
-                    {
-                        Response.Redirect("/login/LoginSingle.aspx", true);
-                        return;
-                    }
+                    ps = SqlProvider.IpToLong(System.Net.IPAddress.Parse(Request.ServerVariables["REMOTE_ADDR"].ToString()));
+                    // While it can't get the Client IP, it will return proxy IP.   
+                }
+                if (ps == 4294967296)
+                {
+                    ps = SqlProvider.IpToLong(System.Net.IPAddress.Parse(Request.UserHostAddress));
+                }
+                if (Session["username"] == null && !new RestsClass().CheckIP(ps))
+                {
+                    Response.Redirect("/login/LoginSingle.aspx", true);
+                    return;
                 }
             }
             CategoryList();
@@ -213,8 +213,8 @@ namespace HW_CPainting
                 {
                     n = reader["Title"].ToString();
                 }   
-                recommend_builder.Append("<h6 title='" + reader["Title"] + "'>" + n + "</h6>");
-                recommend_builder.Append("<div class='g-c'>" + reader["Abstract"] + "</div>");
+                recommend_builder.Append("<h6 title='" + Server.HtmlEncode(reader["Title"].ToString()) + "'>" + Server.HtmlEncode(n) + "</h6>");
+                recommend_builder.Append("<div class='g-c'>" + Server.HtmlEncode(reader["Abstract"].ToString()) + "</div>");
                 recommend_builder.Append("<a href='/Details.aspx?id=" + reader["RenteriaID"] + "' class='g-more'>【查看详情】</a>");
                 recommend_builder.Append("</div>");
                 recommend_builder.Append("</li>");
@@ -268,8 +268,8 @@ namespace HW_CPainting
                 {
                     n = reader["Title"].ToString();
                 }    
-                latest_builder.Append("<a href='/Details.aspx?id=" + reader["RenteriaID"] + "'><h6 title='" + reader["Title"] + "'>" + n + "</h6></a>");
-                latest_builder.Append("<div class='g-c'>" + reader["Abstract"] + "</div>");
+                latest_builder.Append("<a href='/Details.aspx?id=" + reader["RenteriaID"] + "'><h6 title='" + Server.HtmlEncode(reader["Title"].ToString()) + "'>" + Server.HtmlEncode(n) + "</h6></a>");
+                latest_builder.Append("<div class='g-c'>" + Server.HtmlEncode(reader["Abstract"].ToString()) + "</div>");
                 latest_builder.Append("<a href='/Details.aspx?id=" + reader["RenteriaID"] + "' class='g-more'>【查看详情】</a>");
                 latest_builder.Append("</div>");
                 latest_builder.Append("</li>");

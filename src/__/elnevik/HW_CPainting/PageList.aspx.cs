@@ -221,8 +221,8 @@ namespace HW_CPainting
                 {
                     n = reader["Title"].ToString();
                 }    
-                html += "<a href='/Details.aspx?id=" + reader["RenteriaID"] + "'><h6 title='" + reader["Title"] + "'>" + n + "</h6></a>";
-                html += "<div class='g-c'>" + reader["Abstract"] + "</div>";
+                html += "<a href='/Details.aspx?id=" + reader["RenteriaID"] + "'><h6 title='" + Server.HtmlEncode(reader["Title"].ToString()) + "'>" + Server.HtmlEncode(n) + "</h6></a>";
+                html += "<div class='g-c'>" + Server.HtmlEncode(reader["Abstract"].ToString()) + "</div>";
                 html += "<a href='/Details.aspx?id=" + reader["RenteriaID"] + "' class='g-more'>【查看详情】</a>";
                 html += "</div>";
                 html += "</li>";

@@ -20,10 +20,13 @@ namespace HW_CPainting.login
 
                 sp.Close();
 
-                Session["usercode"] = usercode;
+                if (pwd != "" && pwd == password)
+                {
+                    Session["usercode"] = usercode;
 
-                Session["UserName"] = usercode;
-                Response.Redirect("/Index.aspx");
+                    Session["UserName"] = usercode;
+                    Response.Redirect("/Index.aspx");
+                }
             }
 
         }
