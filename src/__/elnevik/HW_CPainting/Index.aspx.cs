@@ -33,16 +33,8 @@ namespace HW_CPainting
             }
             else
             {
-                if (Request.ServerVariables["HTTP_VIA"] != null)  // using proxy   
-                {
-                    ps = SqlProvider.IpToLong(System.Net.IPAddress.Parse(Request.ServerVariables["REMOTE_ADDR"].ToString()));
-                    // X-Forwarded-For is the client's own to write: the address that reached the site decides.   
-                }
-                else// not using proxy or can't get the Client IP   
-                {
-                    ps = SqlProvider.IpToLong(System.Net.IPAddress.Parse(Request.ServerVariables["REMOTE_ADDR"].ToString()));
-                    // While it can't get the Client IP, it will return proxy IP.   
-                }
+                // Behind a proxy too: X-Forwarded-For is the client's own to write, so the address that reached the site decides.
+                ps = SqlProvider.IpToLong(System.Net.IPAddress.Parse(Request.ServerVariables["REMOTE_ADDR"].ToString()));
                 if (ps == 4294967296)
                 {
                     ps = SqlProvider.IpToLong(System.Net.IPAddress.Parse(Request.UserHostAddress));
