@@ -5,8 +5,8 @@
 # the build. Ctrl-C stops it all.
 set -e
 here=$(cd "$(dirname "$0")" && pwd)
-site=${SITE_DIR:-$here/src/__/elnevik/HW_CPainting}
-[ -n "$NO_BUILD" ] || dotnet build "$here/src/__/elnevik/HW_CPainting/HW_CPainting.csproj" -nologo -v q
+site=${SITE_DIR:-$here/src/HW_CPainting}
+[ -n "$NO_BUILD" ] || dotnet build "$here/src/HW_CPainting/HW_CPainting.csproj" -nologo -v q
 run=$(mktemp -d)
 mkdir "$run/tmp"
 trap 'exit' INT TERM

@@ -29,7 +29,7 @@ public class SiteFixture : IDisposable
         {
             repo = Path.GetDirectoryName(repo.TrimEnd('/'));
         }
-        string root = Path.Combine(repo, "src/__/elnevik/HW_CPainting");
+        string root = Path.Combine(repo, "src/HW_CPainting");
         foreach (string file in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
         {
             string copy = Site + file.Substring(root.Length);
