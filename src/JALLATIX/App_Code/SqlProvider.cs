@@ -460,9 +460,9 @@ public class SqlProvider
         return iProcCount;
     }
 
-    public string GetFieldValueByField(string strField, string strTable, string strWhereFile, string strID)
+    public string GetFieldValueByField(string strField, string strTable, string strWhereField, string strID)
     {
-        string strProcCount = "SELECT " + strField + " FROM " + strTable + " WHERE  " + strWhereFile + "=@id";
+        string strProcCount = "SELECT " + strField + " FROM " + strTable + " WHERE  " + strWhereField + "=@id";
 
         string iProcCount = "";
         System.Data.SqlClient.SqlCommand com = new System.Data.SqlClient.SqlCommand(strProcCount, conn);
@@ -479,9 +479,9 @@ public class SqlProvider
         return iProcCount;
     }
 
-    public string GetFieldValueByField(string strValue1,string strField, string strTable, string strWhereFile, string strID)
+    public string GetFieldValueByField(string strValue1,string strField, string strTable, string strWhereField, string strID)
     {
-        string strProcCount = "SELECT " + strValue1 + " FROM " + strTable + " WHERE  " + strWhereFile + "=@id";
+        string strProcCount = "SELECT " + strValue1 + " FROM " + strTable + " WHERE  " + strWhereField + "=@id";
 
         string iProcCount = "";
         System.Data.SqlClient.SqlCommand com = new System.Data.SqlClient.SqlCommand(strProcCount, conn);
@@ -498,9 +498,9 @@ public class SqlProvider
         return iProcCount;
     }
 
-    public string GetValueCount(string strField, string strTable, string strWhereFile, string strID)
+    public string GetValueCount(string strField, string strTable, string strWhereField, string strID)
     {
-        string strProcCount = "SELECT COUNT(" + strField + ") num  FROM " + strTable + " WHERE  " + strWhereFile + "=@id";
+        string strProcCount = "SELECT COUNT(" + strField + ") num  FROM " + strTable + " WHERE  " + strWhereField + "=@id";
 
         string iProcCount = "";
         System.Data.SqlClient.SqlCommand com = new System.Data.SqlClient.SqlCommand(strProcCount, conn);
@@ -519,9 +519,9 @@ public class SqlProvider
 
 
 
-    public string GetMaxValueByWhere(string strField, string strTable, string strWhereFile)
+    public string GetMaxValueByWhere(string strField, string strTable, string strWhere)
     {
-        string strProcCount = "SELECT max(" + strField + ") num  FROM " + strTable + " WHERE  " + strWhereFile;
+        string strProcCount = "SELECT max(" + strField + ") num  FROM " + strTable + " WHERE  " + strWhere;
         if (strProcCount == null)
         {
             strProcCount = "";
@@ -557,9 +557,9 @@ public class SqlProvider
 
         return iProcCount;
     }
-    public bool GetRepeatByValue(string strField, string strTable, string strWhereFile, string strID)
+    public bool GetRepeatByValue(string strField, string strTable, string strWhereField, string strID)
     {
-        string strProcCount = "SELECT " + strField + " FROM " + strTable + " WHERE  " + strWhereFile + "=@id";
+        string strProcCount = "SELECT " + strField + " FROM " + strTable + " WHERE  " + strWhereField + "=@id";
 
         string iProcCount = "";
         System.Data.SqlClient.SqlCommand com = new System.Data.SqlClient.SqlCommand(strProcCount, conn);
