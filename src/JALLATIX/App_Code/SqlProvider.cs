@@ -522,10 +522,6 @@ public class SqlProvider
     public string GetMaxValueByWhere(string strField, string strTable, string strWhere)
     {
         string strProcCount = "SELECT max(" + strField + ") num  FROM " + strTable + " WHERE  " + strWhere;
-        if (strProcCount == null)
-        {
-            strProcCount = "";
-        }
         string iProcCount = "";
         System.Data.SqlClient.SqlCommand com = new System.Data.SqlClient.SqlCommand(strProcCount, conn);
         System.Data.SqlClient.SqlDataReader dtr = com.ExecuteReader();
